@@ -193,7 +193,7 @@ namespace GlobalStyle
 				}
 
 				// If still null, try to enumerate the ideos collection
-				if (ideo == null && ideosVal is System.Collections.IEnumerable enumerable)
+				if (ideo == null && ideosVal is IEnumerable enumerable)
 				{
 					foreach (var item in enumerable)
 					{
@@ -206,7 +206,7 @@ namespace GlobalStyle
 
 				// Take the first entry of thingStyleCategories via reflection.
 				var catsField = AccessTools.Field(typeof(Ideo), "thingStyleCategories");
-				var cats = catsField?.GetValue(ideo) as System.Collections.IList;
+				var cats = catsField?.GetValue(ideo) as IList;
 				if (cats == null || cats.Count == 0) return null;
 
 				// Only the first pair is used; its category is read from a styleDef field, then a
@@ -292,7 +292,7 @@ namespace GlobalStyle
 			{
 				try
 				{
-					boxed = System.Activator.CreateInstance(pairType);
+					boxed = Activator.CreateInstance(pairType);
 				}
 				catch
 				{
