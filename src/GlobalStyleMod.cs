@@ -184,12 +184,11 @@ namespace GlobalStyle
 				Ideo ideo = ideosVal as Ideo;
 				if (ideo == null)
 				{
-					var primary = AccessTools.Property(ideosVal.GetType(), "PrimaryIdeo")?.GetValue(ideosVal) as Ideo;
-					if (primary == null)
+					ideo = AccessTools.Property(ideosVal.GetType(), "PrimaryIdeo")?.GetValue(ideosVal) as Ideo;
+					if (ideo == null)
 					{
-						primary = AccessTools.Property(ideosVal.GetType(), "Ideo")?.GetValue(ideosVal) as Ideo;
+						ideo = AccessTools.Property(ideosVal.GetType(), "Ideo")?.GetValue(ideosVal) as Ideo;
 					}
-					ideo = primary;
 				}
 
 				// If still null, try to enumerate the ideos collection
@@ -255,8 +254,7 @@ namespace GlobalStyle
 			_fieldsResolved = true;
 
 			// Find the StyleCategoryPair fields by type
-			var pairType = typeof(StyleCategoryPair);
-			foreach (var f in pairType.GetFields(
+			foreach (var f in typeof(StyleCategoryPair).GetFields(
 				BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public))
 			{
 				if (f.FieldType == typeof(StyleCategoryDef))
@@ -275,7 +273,6 @@ namespace GlobalStyle
 			var styleDef = forced.GetStyleForThingDef(thing, null);
 			if (styleDef == null) return;
 
-			var pairType = typeof(StyleCategoryPair);
 			EnsureFields();
 
 			// Without the category field nothing can be written, so the original result stands;
@@ -292,7 +289,7 @@ namespace GlobalStyle
 			{
 				try
 				{
-					boxed = Activator.CreateInstance(pairType);
+					boxed = Activator.CreateInstance(typeof(StyleCategoryPair));
 				}
 				catch
 				{
