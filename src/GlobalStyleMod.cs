@@ -57,11 +57,11 @@ namespace GlobalStyle
 		{
 			// Each patch is applied only if its target is found, so a missing target logs a
 			// message and the other patch still goes in.
-			var getterMethod = AccessTools.Method(typeof(IdeoStyleTracker), "StyleForThingDef");
-			if (getterMethod != null)
+			var styleForThingDefMethod = AccessTools.Method(typeof(IdeoStyleTracker), "StyleForThingDef");
+			if (styleForThingDefMethod != null)
 			{
 				harmony.Patch(
-					original: getterMethod,
+					original: styleForThingDefMethod,
 					postfix: new HarmonyMethod(typeof(Patch_IdeoStyleTracker_StyleForThingDef), nameof(Patch_IdeoStyleTracker_StyleForThingDef.Postfix))
 				);
 				Log.Message("[Global Style] Patched IdeoStyleTracker.StyleForThingDef ✓");
@@ -128,14 +128,14 @@ namespace GlobalStyle
 			}
 			else
 			{
-				foreach (var styleDef in allStyles)
+				foreach (var styleCategory in allStyles)
 				{
 					// Rows match by defName, so a saved name that no longer exists leaves no row
 					// selected at all, not even the default.
-					bool isSelected = Settings.forcedStyleDefName == styleDef.defName;
-					if (listing.RadioButton(styleDef.LabelCap.ToString(), isSelected))
+					bool isSelected = Settings.forcedStyleDefName == styleCategory.defName;
+					if (listing.RadioButton(styleCategory.LabelCap.ToString(), isSelected))
 					{
-						Settings.forcedStyleDefName = styleDef.defName;
+						Settings.forcedStyleDefName = styleCategory.defName;
 						Settings.Write();
 					}
 				}
@@ -215,15 +215,15 @@ namespace GlobalStyle
 				if (firstPair == null) return null;
 
 				var styleDefField = AccessTools.Field(firstPair.GetType(), "styleDef");
-				var styleDef = styleDefField?.GetValue(firstPair) as StyleCategoryDef;
+				var styleCategory = styleDefField?.GetValue(firstPair) as StyleCategoryDef;
 
-				if (styleDef == null)
+				if (styleCategory == null)
 				{
-					styleDef = AccessTools.Field(firstPair.GetType(), "category")?.GetValue(firstPair) as StyleCategoryDef
+					styleCategory = AccessTools.Field(firstPair.GetType(), "category")?.GetValue(firstPair) as StyleCategoryDef
 						?? AccessTools.Property(firstPair.GetType(), "StyleCategoryDef")?.GetValue(firstPair) as StyleCategoryDef;
 				}
 
-				return styleDef;
+				return styleCategory;
 			}
 			catch
 			{
